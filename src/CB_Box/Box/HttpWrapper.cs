@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Text;
 using System.IO;
@@ -72,6 +73,38 @@ namespace CB_Box.Box
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
             {
                 streamWriter.Write(parameters);
+            }
+
+            return Reply(request);
+        }
+
+        /// <summary>
+        /// A multipart/form-data POST: the "attributes" part when given, then the "file" part.
+        /// </summary>
+        internal static string PostFile(string url, string accessToken, string attributes, string fileName, byte[] content)
+        {
+            var boundary = Guid.NewGuid().ToString("N");
+            var head = new StringBuilder();
+
+            if (attributes != null)
+                head.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"attributes\"\r\n\r\n" + attributes + "\r\n");
+
+            head.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName
+                + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+
+            byte[] headData = UTF8Encoding.UTF8.GetBytes(head.ToString());
+            byte[] tailData = UTF8Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = "POST";
+            request.Headers["Authorization"] = "Bearer " + accessToken;
+            request.ContentType = "multipart/form-data; boundary=" + boundary;
+
+            using (Stream post = request.GetRequestStream())
+            {
+                post.Write(headData, 0, headData.Length);
+                post.Write(content, 0, content.Length);
+                post.Write(tailData, 0, tailData.Length);
             }
 
             return Reply(request);
