@@ -24,7 +24,8 @@ namespace CB_Box.Tests
         {
             var settings = TestBox.SignIn("Job2");
             Assert.True(settings.Connected);
-            Assert.Equal(2, new BoxConnector("Job2", settings).GetFolders(new BoxConnector("Job2", settings).MainFolder).Length);
+            var connector = new BoxConnector("Job2", settings);
+            Assert.Equal(2, connector.GetFolders(connector.MainFolder).Length);
 
             var refused = new ConnectionSettings();
             Assert.False(BoxConnector.NewTokens("Job2", refused, "?error=access_denied&error_description=denied"));

@@ -34,29 +34,39 @@ namespace CB_Box.Box
         {
             var value = Environment.GetEnvironmentVariable(name);
 
-            return string.IsNullOrEmpty(value) ? unset : value.TrimEnd('/');
+            return string.IsNullOrEmpty(value) ? unset : value;
+        }
+
+        private static string Url(string boxUrl)
+        {
+            return Setting("CB_BOX_URL", boxUrl).TrimEnd('/');
         }
 
         private static string AccountUrl
         {
-            get { return Setting("CB_BOX_URL", "https://account.box.com/api"); }
+            get { return Url("https://account.box.com/api"); }
         }
 
         private static string ApiUrl
         {
-            get { return Setting("CB_BOX_URL", "https://api.box.com"); }
+            get { return Url("https://api.box.com"); }
         }
 
         private static string UploadUrl
         {
-            get { return Setting("CB_BOX_URL", "https://upload.box.com/api"); }
+            get { return Url("https://upload.box.com/api"); }
+        }
+
+        private static string ClientId
+        {
+            get { return Uri.EscapeDataString(Setting("CB_BOX_CLIENT_ID", string.Empty)); }
         }
 
         private static string Credentials
         {
             get
             {
-                return "&client_id=" + Uri.EscapeDataString(Setting("CB_BOX_CLIENT_ID", string.Empty))
+                return "&client_id=" + ClientId
                     + "&client_secret=" + Uri.EscapeDataString(Setting("CB_BOX_CLIENT_SECRET", string.Empty));
             }
         }
@@ -69,8 +79,7 @@ namespace CB_Box.Box
         {
             get
             {
-                return AccountUrl + "/oauth2/authorize?response_type=code&client_id="
-                    + Uri.EscapeDataString(Setting("CB_BOX_CLIENT_ID", string.Empty))
+                return AccountUrl + "/oauth2/authorize?response_type=code&client_id=" + ClientId
                     + "&redirect_uri=" + Uri.EscapeDataString(RedirectUri);
             }
         }

@@ -23,7 +23,12 @@ namespace GALRANIA.Common
         /// </summary>
         internal string Code
         {
-            get { return File.Exists(CodeFile) ? File.ReadAllText(CodeFile) : string.Empty; }
+            get
+            {
+                var codeFile = CodeFile;
+
+                return File.Exists(codeFile) ? File.ReadAllText(codeFile) : string.Empty;
+            }
         }
 
         private static string CodeFile
