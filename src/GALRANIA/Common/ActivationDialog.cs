@@ -37,21 +37,20 @@ namespace GALRANIA.Common
         {
             // On failure the exception message replaces the ID in the read-only box, and Enter
             // maps to Cancel.
-            var expressId = false;
+            var hasExpressId = false;
 
             try
             {
                 txtExpressID.Text = Utilities.ExpressId(m_LicenseData.SerialNumber, m_LicenseData.LicenseLevel);
-                expressId = true;
+                hasExpressId = true;
             }
             catch (Exception ex)
             {
                 txtExpressID.Text = ex.Message;
             }
 
-            btnActivate.Enabled = expressId;
-            // The cast is needed because the two branches have different types.
-            AcceptButton = expressId ? btnActivate : (IButtonControl)btnCancel;
+            btnActivate.Enabled = hasExpressId;
+            AcceptButton = hasExpressId ? btnActivate : btnCancel;
         }
 
         /// <summary>
