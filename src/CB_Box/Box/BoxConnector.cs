@@ -17,7 +17,7 @@ namespace CB_Box.Box
     /// </summary>
     internal class BoxConnector
     {
-        private const string RedirectUri = "https://www.vendor.example/box-login/";
+        internal const string RedirectUri = "https://www.vendor.example/box-login/";
 
         private readonly string m_JobName;
         private readonly ConnectionSettings m_ConnectionSettings;

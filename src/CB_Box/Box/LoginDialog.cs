@@ -14,7 +14,6 @@ namespace CB_Box.Box
     {
         private readonly string m_JobName;
         private readonly ConnectionSettings m_ConnectionSettings;
-        private bool m_Connected = false;
 
         private IContainer components;
         private WebBrowser browser;
@@ -37,7 +36,6 @@ namespace CB_Box.Box
                 DialogResult = DialogResult.Cancel;
                 // Makes the form invisible while it closes.
                 Opacity = 0;
-                DialogResult = DialogResult.Cancel;
                 return;
             }
 
@@ -50,7 +48,7 @@ namespace CB_Box.Box
         /// </summary>
         private void browser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
-            if (e.Url.ToString().StartsWith("https://www.vendor.example/box-login/"))
+            if (e.Url.ToString().StartsWith(BoxConnector.RedirectUri))
                 DialogResult = BoxConnector.NewTokens(m_JobName, m_ConnectionSettings, e.Url.Query)
                     ? DialogResult.OK
                     : DialogResult.Cancel;
