@@ -240,9 +240,7 @@ namespace CB_Box.Box
 
             Utilities.CreateDirectory(dir);
 
-            var path = Path.Combine(dir, id + ".CBTokens");
-
-            return path;
+            return Path.Combine(dir, id + ".CBTokens");
         }
 
         #endregion

@@ -67,7 +67,7 @@ namespace CB_Box.Dialog
 			using (new WaitCursor(this))
 			{
 				// The dialog cannot be shrunk below its opening size.
-				MinimumSize = new Size(Size.Width, Size.Height);
+				MinimumSize = Size;
 				lstFolders.Nodes.Clear();
 				node = lstFolders.AppendNode(new object[] { m_Connector.MainFolder.Name },
 					(int)lstFolders.RootValue, m_Connector.MainFolder);
@@ -212,7 +212,7 @@ namespace CB_Box.Dialog
 			Controls.Add(btnCancel);
 			MaximizeBox = false;
 			MinimizeBox = false;
-			Name = "BrowseRepositoryDialog";
+			Name = "BrowseFolderDialog";
 			ShowIcon = false;
 			ShowInTaskbar = false;
 			StartPosition = FormStartPosition.CenterParent;
